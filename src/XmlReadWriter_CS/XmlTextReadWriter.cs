@@ -44,6 +44,7 @@ namespace XmlNet.CS
 		public XmlTextReadWriter(string inputFile)
 		{
 			m_InputFile = inputFile;
+			m_ReplaceFile = true;
 			m_OutputStream = new FileStream(m_tempOutputFile, FileMode.Create);
 			InitializeComponents();
 		}
@@ -118,13 +119,14 @@ namespace XmlNet.CS
 				while (m_reader.MoveToNextAttribute()) {
 					m_writer.WriteStartAttribute(m_reader.Prefix, m_reader.LocalName, m_reader.NamespaceURI);
 					
-					DataRow[] rows = m_tableOfChanges.Select("Attribute='" + EscapeFilterValue(m_reader.LocalName) + "' AND OldValue='" + EscapeFilterValue(m_reader.Value) + "'");	
+					DataRow[] rows = m_tableOfChanges.Select(dv.RowFilter + " AND Attribute='" + EscapeFilterValue(m_reader.LocalName) + "' AND OldValue='" + EscapeFilterValue(m_reader.Value) + "'");	
 					if (rows.Length > 0){
 						DataRow dr = rows[0];
 						m_writer.WriteString(dr["NewValue"].ToString());
 					}
 					else
 						m_writer.WriteString(m_reader.Value);
+					m_writer.WriteEndAttribute();
 				}
 			}
 			m_reader.MoveToElement();
